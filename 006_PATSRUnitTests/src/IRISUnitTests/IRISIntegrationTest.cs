@@ -7,7 +7,7 @@ namespace IRISUnitTests
     [TestClass]
     public class IRISIntegrationTest
     {
-        private static string onPremiseVIMTDACString = "https://nonprod.integration.example/INT/TALVATIX/VINEXT";
+        private static string onPremiseVIMTDACString = System.Configuration.ConfigurationManager.AppSettings["GatewayUrl"];
 
         private static DALNOVANRest.WebApi.WebServiceDetails _OnPremDACwsd = null;
         private static Uri _onPremDACUri = null;

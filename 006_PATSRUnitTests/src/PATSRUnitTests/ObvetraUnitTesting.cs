@@ -1,19 +1,16 @@
 using System;
 using System.IO;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using VIMT.VeteranWebService.Messages.CRMOL;
-using WHHBGSGateway.Messages.CRMOL;
 using DALNOVAN.Integration.Servicebus.Extensions;
 using System.Xml;
 using System.Xml.Serialization;
-using CrmOrganizationName = WHH.TALVATIX.Messages.CrmOrganizationName;
 
 namespace PATSRUnitTests
 {
     [TestClass]
     public class ObvetraUnitTesting
     {
-        private static string onPremiseVIMTDACString = "https://dev.integration.example/TALVATIX/VINEXT";
+        private static string onPremiseVIMTDACString = System.Configuration.ConfigurationManager.AppSettings["GatewayUrl"];
 
         private static DALNOVANRest.WebApi.WebServiceDetails _OnPremDACwsd = null;
         private static Uri _onPremDACUri = null;

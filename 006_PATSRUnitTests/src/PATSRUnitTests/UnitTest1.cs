@@ -1,7 +1,5 @@
 using System;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using WHHBGSGateway.Messages.CRMOL;
-using VIMT.VeteranWebService.Messages.CRMOL;
 
 namespace PATSRUnitTests
 {
@@ -14,7 +12,7 @@ namespace PATSRUnitTests
         private static Guid _crmeUserId = Guid.Parse("45E1672C-54B4-E411-ACD8-00155D5575E0");
         private static string _crmeOrg = "VRMUDOCONFIG";
 
-        private static string onPremiseVIMTDACString = "https://nonprod.integration.example/INT/TALVATIX/VINEXT";
+        private static string onPremiseVIMTDACString = System.Configuration.ConfigurationManager.AppSettings["GatewayUrl"];
 
         private static DALNOVANRest.WebApi.WebServiceDetails _OnPremDACwsd = null;
         private static Uri _onPremDACUri = null;

@@ -10,7 +10,7 @@ namespace PATSRUnitTests
     [TestClass]
     public class UnitTest2
     {
-        private static string onPremiseVIMTDACString = @"https://integration.example/INT/TALVATIX/VINEXT";
+        private static string onPremiseVIMTDACString = System.Configuration.ConfigurationManager.AppSettings["GatewayUrl"];
         private static WebServiceDetails _OnPremDACwsd = null;
         private static Uri _onPremDACUri = null;
 
