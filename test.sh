@@ -8,7 +8,7 @@ fi
 dotnet build TALVATIX.slnx
 pids=()
 trap 'kill "${pids[@]}" 2>/dev/null || true' EXIT
-for service in SqlServer Gateway; do
+for service in SqlServer Gateway Veis; do
   out=stubs/$service/bin/Debug/$service.out
   mono stubs/$service/bin/Debug/$service.exe > "$out" 2>&1 &
   pids+=($!)
