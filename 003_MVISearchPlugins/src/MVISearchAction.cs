@@ -72,7 +72,7 @@ namespace MVI_Search.Plugins
 
                         case "DeterministicSearch":
                             DeterministicSearchRequest dRequest = new DeterministicSearchRequest();
-                            SetQueryString(config, localContext, pRequest, request.Query.criteria);
+                            SetQueryString(config, localContext, dRequest, request.Query.criteria);
                             dRequest.OrganizationName = config.OrgName;
                             dRequest.UserId = localContext.WorkflowExecutionContext.InitiatingUserId;
                             dRequest.MessageId = System.Guid.NewGuid().ToString();
@@ -860,10 +860,15 @@ namespace MVI_Search.Plugins
             handleRequest(config.AuditUrl, json, "MVILog2");
         }
 
+        /// <summary>
+        /// The value of the key-value setting record with the given name, or string.Empty when there is none.
+        /// </summary>
         private string getKVPSetting(LocalPluginContext localContext, string name)
         {
-            
-            return string.Empty;
+            QueryByAttribute query = new QueryByAttribute { ColumnSet = new ColumnSet("patsr_value"), EntityName = "patsr_kvpsetting" };
+            query.AddAttributeValue("patsr_name", name);
+            EntityCollection settingCollection = localContext.OrganizationService.RetrieveMultiple(query);
+            return settingCollection.Entities.Count > 0 && settingCollection.Entities[0].Contains("patsr_value") ? settingCollection.Entities[0]["patsr_value"].ToString() : string.Empty;
         }
 
         /// <summary>
@@ -1248,10 +1253,16 @@ namespace MVI_Search.Plugins
                 UserName = config.UserName,
                 SessionId = new Guid().ToString()
             });
+            handleRequest(config.AuditUrl, json, "MVILog");
         }
 
         private void handleRequest(string url, string json, string logTable)
         {
+            using (WebClient client = new WebClient())
+            {
+                client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                client.UploadString(url, json);
+            }
         }
 
         /// <summary>
