@@ -1,10 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Xml.Linq;
 using Crm;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Query;
 using MVI_Search.Plugins;
 using MVI_Search.Plugins.Messages;
+using Row = MVI_Search.Plugins.Models.Person;
 
 namespace PartTests
 {
@@ -78,6 +84,103 @@ namespace PartTests
             StringAssert.Contains(Assert.ThrowsException<InvalidPluginExecutionException>(() => FindCreate(host, "{\"SSN\":\"555000002\"}")).Message, "Nultiple contacts found for the same SSN");
             StringAssert.Contains(Assert.ThrowsException<InvalidPluginExecutionException>(() => host.Run("FindCreateContactAction", "{}")).Message, "Person Not Specified in Request");
             StringAssert.Contains(Assert.ThrowsException<InvalidPluginExecutionException>(() => FindCreate(host, "{\"SSN\":\"\"}")).Message, "SSN");
+        }
+
+        /// <summary>
+        /// This run's user first name: audit entries of this run carry it, those of earlier runs do not.
+        /// </summary>
+        private static readonly string RunUser = Guid.NewGuid().ToString("N");
+
+        /// <summary>
+        /// A host of stubs/Crm/seed.xml with the given values in its Active Settings record, run by a user named RunUser.
+        /// </summary>
+        private static CrmHost Seeded(params (string Name, object Value)[] settings)
+        {
+            var seed = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.xml"));
+            Func<string, XElement> record = entity => seed.Elements("record").First(r => (string)r.Attribute("entity") == entity);
+            record("systemuser").Elements().First(v => (string)v.Attribute("name") == "firstname").Value = RunUser;
+            foreach (var setting in settings)
+            {
+                record("patsr_setting").Elements().Where(v => (string)v.Attribute("name") == setting.Name).Remove();
+                record("patsr_setting").Add(new XElement(setting.Value is bool ? "bool" : "string", new XAttribute("name", setting.Name), setting.Value));
+            }
+            var file = Path.GetTempFileName();
+            seed.Save(file);
+            try { return CrmHost.Load(file); } finally { File.Delete(file); }
+        }
+
+        /// <summary>
+        /// Runs MVISearchAction's search of the given type on "attribute=value" criteria and reads its rows.
+        /// </summary>
+        private static List<Row> Search(CrmHost host, string type, params string[] criteria)
+        {
+            var list = criteria.Select(c => c.Split('=')).Select(c => new Criteria { attribute = c[0], value = c[1] }).ToList();
+            return JsonHelper.Deserialize<List<Row>>(host.Run("MVISearchAction", JsonHelper.Serialize(new MVISearchRequest { Query = new MVIQuery { type = type, criteria = list } })));
+        }
+
+        /// <summary>
+        /// The entries of this run kept by the audit sink, listed beside the MVI_Log address the host's settings name.
+        /// </summary>
+        private static string[] Audit(CrmHost host)
+        {
+            var query = new QueryByAttribute("patsr_kvpsetting") { ColumnSet = new ColumnSet(true) };
+            query.AddAttributeValue("patsr_name", "MVI_Log");
+            var log = new Uri((string)host.Service.RetrieveMultiple(query).Entities[0]["patsr_value"]);
+            return new WebClient().DownloadString(new Uri(log, ".")).Split('\n').Where(e => e.Contains(RunUser)).ToArray();
+        }
+
+        [TestMethod]
+        public void SearchByIdentifierAnswersThePersonOrNoRecordsAndNeedsAQuery()
+        {
+            var host = Seeded();
+
+            var found = Search(host, "SearchByIdentifier", "vetnumber=555010001").Single(r => r.SSN == "555010001");
+            Assert.AreEqual("Jordan Avery Rivers 04/12/1970 1010000001V100001 1010000001V100001^NI^200M^USVHA^P",
+                string.Join(" ", found.FirstName, found.MiddleName, found.LastName, found.DOBString, found.ICN, found.PatientMviIdentifier));
+            StringAssert.Contains(Search(host, "SearchByIdentifier", "vetnumber=555019999").Single(r => r.ExceptionMessage != null).ExceptionMessage, "did not find any records");
+            StringAssert.Contains(Assert.ThrowsException<InvalidPluginExecutionException>(() => host.Run("MVISearchAction", "{}")).Message, "Query Not Specified in Request");
+        }
+
+        [TestMethod]
+        public void SelectedPersonSearchAnswersOneRowPerCorrespondingId()
+        {
+            var rows = Search(Seeded(), "SelectedPersonSearch", "vetnumber=555010001");
+
+            CollectionAssert.AreEqual(new[] { "1010000001V100001", "600100001", "300100001", "1100000001" }, rows.Select(r => r.PatientId).ToArray());
+            Assert.IsTrue(rows.All(r => r.SSN == "555010001" && r.LastName == "Rivers"));
+            var filed = rows.Single(r => r.FileNumber != "");
+            Assert.AreEqual("200CORP 600100001", filed.SiteId + " " + filed.FileNumber);
+        }
+
+        [TestMethod]
+        public void DeterministicSearchAnswersThePersonItsCriteriaName()
+        {
+            var rows = Search(Seeded(), "DeterministicSearch", "firstname=Morgan", "lastname=Hart", "dobstring=11/30/1982");
+
+            Assert.AreEqual("555010002", rows.Single(r => !string.IsNullOrEmpty(r.ICN)).SSN);
+        }
+
+        [TestMethod]
+        public void SensitivityMasksEmployeesAndOnVreLeavesOutLevelsAboveTheUsers()
+        {
+            var rows = Search(Seeded(("patsr_retrievesenitivitylevel", true)), "SearchByIdentifier", "gender=F").Where(r => !string.IsNullOrEmpty(r.ICN));
+            CollectionAssert.AreEqual(new[] { "XXXXXXXXX XX/XX/XXXX", "555010004 07/25/1990" }, rows.Select(r => r.SSN + " " + r.DOBString).ToArray());
+
+            var vre = Seeded(("patsr_retrievesenitivitylevel", true), ("patsr_veisorganizationname", "VRE"));
+            rows = Search(vre, "SearchByIdentifier", "gender=M").Where(r => !string.IsNullOrEmpty(r.ICN));
+            CollectionAssert.AreEqual(new[] { "Rivers" }, rows.Select(r => r.LastName).ToArray());
+            Assert.IsTrue(Audit(vre).Any(e => e.Contains("\"Veteran\":\"Casey Quinn\"") && e.Contains("\"Accessed\":false")));
+        }
+
+        [TestMethod]
+        public void AuditingPostsRequestAndResponseEntries()
+        {
+            var host = Seeded(("patsr_enableauditing", true));
+            Search(host, "SearchByIdentifier", "vetnumber=555010004");
+
+            var entries = Audit(host).Where(e => e.Contains("\"SSN\":\"555010004\"")).ToArray();
+            Assert.IsTrue(entries.Any(e => e.Contains("\"Type\":\"Request\"")));
+            Assert.IsTrue(entries.Any(e => e.Contains("\"Type\":\"Response\"")));
         }
     }
 }
