@@ -285,6 +285,12 @@ namespace MVI_Search.Plugins
                                     case "homezip":
                                         zipCode = criterion.value;
                                         break;
+                                    case "icn":
+                                        request.ICN = criterion.value;
+                                        break;
+                                    case "patientmviidentifier":
+                                        request.RawValueFromMvi = criterion.value;
+                                        break;
 
 
                                 }
