@@ -144,10 +144,10 @@ namespace PartTests
         [TestMethod]
         public void SelectedPersonSearchAnswersOneRowPerCorrespondingId()
         {
-            var rows = Search(Seeded(), "SelectedPersonSearch", "vetnumber=555010001");
+            var rows = Search(Seeded(), "SelectedPersonSearch", "vetnumber=555010001", "icn=1010000001V100001", "patientmviidentifier=1010000001V100001^NI^200M^USVHA^P");
 
             CollectionAssert.AreEqual(new[] { "1010000001V100001", "600100001", "300100001", "1100000001" }, rows.Select(r => r.PatientId).ToArray());
-            Assert.IsTrue(rows.All(r => r.SSN == "555010001" && r.LastName == "Rivers"));
+            Assert.IsTrue(rows.All(r => r.SSN == "555010001" && r.LastName == "Rivers" && r.PatientMviIdentifier == "1010000001V100001^NI^200M^USVHA^P"));
             var filed = rows.Single(r => r.FileNumber != "");
             Assert.AreEqual("200CORP 600100001", filed.SiteId + " " + filed.FileNumber);
         }
@@ -165,6 +165,8 @@ namespace PartTests
         {
             var rows = Search(Seeded(("patsr_retrievesenitivitylevel", true)), "SearchByIdentifier", "gender=F").Where(r => !string.IsNullOrEmpty(r.ICN));
             CollectionAssert.AreEqual(new[] { "XXXXXXXXX XX/XX/XXXX", "555010004 07/25/1990" }, rows.Select(r => r.SSN + " " + r.DOBString).ToArray());
+            var selected = Search(Seeded(("patsr_retrievesenitivitylevel", true)), "SelectedPersonSearch", "vetnumber=555010004", "icn=1010000004V100004", "patientmviidentifier=1010000004V100004^NI^200M^USVHA^P");
+            CollectionAssert.AreEqual(new[] { "200M false:false", "200BRLS false:false" }, selected.Select(r => r.SiteId + " " + r.VeteranSensitivityLevel).ToArray());
 
             var vre = Seeded(("patsr_retrievesenitivitylevel", true), ("patsr_veisorganizationname", "VRE"));
             rows = Search(vre, "SearchByIdentifier", "gender=M").Where(r => !string.IsNullOrEmpty(r.ICN));
