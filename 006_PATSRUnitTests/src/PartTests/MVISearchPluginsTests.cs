@@ -163,9 +163,10 @@ namespace PartTests
         [TestMethod]
         public void SensitivityMasksEmployeesAndOnVreLeavesOutLevelsAboveTheUsers()
         {
-            var rows = Search(Seeded(("patsr_retrievesenitivitylevel", true)), "SearchByIdentifier", "gender=F").Where(r => !string.IsNullOrEmpty(r.ICN));
+            var sensitive = Seeded(("patsr_retrievesenitivitylevel", true));
+            var rows = Search(sensitive, "SearchByIdentifier", "gender=F").Where(r => !string.IsNullOrEmpty(r.ICN));
             CollectionAssert.AreEqual(new[] { "XXXXXXXXX XX/XX/XXXX", "555010004 07/25/1990" }, rows.Select(r => r.SSN + " " + r.DOBString).ToArray());
-            var selected = Search(Seeded(("patsr_retrievesenitivitylevel", true)), "SelectedPersonSearch", "vetnumber=555010004", "icn=1010000004V100004", "patientmviidentifier=1010000004V100004^NI^200M^USVHA^P");
+            var selected = Search(sensitive, "SelectedPersonSearch", "vetnumber=555010004", "icn=1010000004V100004", "patientmviidentifier=1010000004V100004^NI^200M^USVHA^P");
             CollectionAssert.AreEqual(new[] { "200M false:false", "200BRLS false:false" }, selected.Select(r => r.SiteId + " " + r.VeteranSensitivityLevel).ToArray());
 
             var vre = Seeded(("patsr_retrievesenitivitylevel", true), ("patsr_veisorganizationname", "VRE"));
