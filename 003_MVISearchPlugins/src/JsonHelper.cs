@@ -19,17 +19,11 @@ namespace MVI_Search.Plugins
         /// <returns>An instance of type T deserialized from JSON string.</returns>
         public static T Deserialize<T>(string json)
         {
-            // This instance is used only for its runtime type, so T needs a public parameterless
-            // constructor even though the serializer builds its own result.
-            var obj = Activator.CreateInstance<T>();
-
             // Input is read as UTF-8, so the same encoding must be used by whoever writes the
             // request.
             using (var memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
             {
-                // The serializer is built for the runtime type of the temporary instance, which is
-                // T itself here.
-                var serializer = new DataContractJsonSerializer(obj.GetType());
+                var serializer = new DataContractJsonSerializer(typeof(T));
                 return (T)serializer.ReadObject(memoryStream);
             }
         }
