@@ -489,7 +489,6 @@ namespace MVI_Search.Plugins
             testPerson.FirstName = "Alex";
             testPerson.LastName = "Sample";
             testPerson.SSN = "123121234";
-            persons.Add(testPerson);
 
             testPerson = new MVI_Search.Plugins.Models.Person();
             testPerson.FullName = "Jamie Sample";
@@ -497,7 +496,6 @@ namespace MVI_Search.Plugins
             testPerson.FirstName = "Jamie";
             testPerson.LastName = "Sample";
             testPerson.SSN = "123121235";
-            persons.Add(testPerson);
 
 
             testPerson = new MVI_Search.Plugins.Models.Person();
@@ -506,7 +504,6 @@ namespace MVI_Search.Plugins
             testPerson.FirstName = "Casey";
             testPerson.LastName = "Sample";
             testPerson.SSN = "123121236";
-            persons.Add(testPerson);
 
             testPerson = new MVI_Search.Plugins.Models.Person();
             testPerson.FullName = "Robin Sample";
@@ -514,7 +511,6 @@ namespace MVI_Search.Plugins
             testPerson.FirstName = "Robin";
             testPerson.LastName = "Sample";
             testPerson.SSN = "123121237";
-            persons.Add(testPerson);
 
 
 
@@ -546,7 +542,7 @@ namespace MVI_Search.Plugins
                 newPerson.ExceptionMessage = "Your search in MVI did not find any records matching the search criteria.";
                 if (!string.IsNullOrEmpty(response.MVIMessage))
                 {
-                    newPerson.ReturnMessage = response.MVIMessage + response.CORPDbMessage;
+                    newPerson.ReturnMessage = response.MVIMessage;
                 }
                 if (!string.IsNullOrEmpty(response.CORPDbMessage))
                 {
@@ -584,6 +580,7 @@ namespace MVI_Search.Plugins
                     // IDs.
                     getMVICorpPidBIRLSFN(config, localContext, newPerson);
                     bool partId = true;
+                    emptyResultsFlag = "";
                     // The participant ID is tried first, and the file number is used only when
                     // there is no participant ID. partId records which one was used, so the
                     // fallback below tries the other.
@@ -612,9 +609,9 @@ namespace MVI_Search.Plugins
                         emptyResultsFlag = "0";
 
                     newPerson.VeteranSensitivityLevel = emptyResultsFlag;
-                    // config.UserSensLevel must be numeric text. When the user has no level it is
-                    // the empty string, and Convert.ToInt32 throws FormatException here.
-                    int userSensLevel = Convert.ToInt32(config.UserSensLevel);
+                    // A user without a level (config.UserSensLevel is then the empty string) counts as
+                    // level 0, the lowest.
+                    int.TryParse(config.UserSensLevel, out int userSensLevel);
                     int veteranLevel = Convert.ToInt32(emptyResultsFlag);
 
                     // A veteran whose level is above the user's is logged as a blocked access and
@@ -717,8 +714,8 @@ namespace MVI_Search.Plugins
 
         /// <summary>
         /// Turns the corresponding-IDs response into one Person row per ID, all sharing the same
-        /// name, birth date and contact details. Every exception is swallowed. Response then keeps
-        /// whatever was set last, which may still be the empty string.
+        /// name, birth date and contact details. Every exception is passed on to Execute, which
+        /// rewraps it for the caller.
         /// </summary>
         private void MapCorrespondingIds(Config config, LocalPluginContext localContext, CorrespondingIdsResponse response, SelectedPersonRequest request)
         {
@@ -783,10 +780,11 @@ namespace MVI_Search.Plugins
 
                 foreach (MVI_Search.Plugins.Messages.CorrespondingIDs patientID in response.CorrespondingIdList)
                 {
+                    Guid rowId = System.Guid.NewGuid();
                     MVI_Search.Plugins.Models.Person newPatientById = new MVI_Search.Plugins.Models.Person()
                     {
-                        Id = new Guid(),
-                        personId = new Guid(),
+                        Id = rowId,
+                        personId = rowId,
                         SiteId = patientID.AssigningFacility,
                         DOBString = FormatDate(response.DateofBirth),
                         MVIDOBString = response.DateofBirth,
@@ -800,7 +798,7 @@ namespace MVI_Search.Plugins
                         VeteranSensitivityLevel = sensitivityLevel
                     };
                     //For Auditing
-                    allIds =  allIds == string.Empty ? request.RawValueFromMvi : allIds + ";" + request.RawValueFromMvi;
+                    allIds =  allIds == string.Empty ? patientID.RawValueFromMvi : allIds + ";" + patientID.RawValueFromMvi;
 
                     // A CORP facility ID from authority USVBA with type "PI" is treated as the
                     // file number.
@@ -817,8 +815,7 @@ namespace MVI_Search.Plugins
                     newPatientById.SSN = response.SocialSecurityNumber;
                     persons.Add(newPatientById);
                     // The list is serialized on every pass. The value left in Response after the
-                    // loop holds all rows, and an exception partway through leaves the rows added
-                    // so far.
+                    // loop holds all rows.
                     Response.Set(localContext.ActivityContext, JsonHelper.Serialize(persons));
 
                     
@@ -830,12 +827,15 @@ namespace MVI_Search.Plugins
             }
             catch (System.ServiceModel.FaultException<Microsoft.Xrm.Sdk.OrganizationServiceFault>)
             {
+                throw;
             }
             catch (System.NullReferenceException)
             {
+                throw;
             }
             catch (Exception)
             {
+                throw;
             }
 
         }
