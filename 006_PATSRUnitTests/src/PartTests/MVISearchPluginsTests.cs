@@ -134,9 +134,9 @@ namespace PartTests
         {
             var host = Seeded();
 
-            var found = Search(host, "SearchByIdentifier", "vetnumber=555010001").Single(r => r.SSN == "555010001");
-            Assert.AreEqual("Jordan Avery Rivers 04/12/1970 1010000001V100001 1010000001V100001^NI^200M^USVHA^P",
-                string.Join(" ", found.FirstName, found.MiddleName, found.LastName, found.DOBString, found.ICN, found.PatientMviIdentifier));
+            var found = Search(host, "SearchByIdentifier", "vetnumber=555010001").Single();
+            Assert.AreEqual("Jordan Avery Rivers 555010001 04/12/1970 1010000001V100001 1010000001V100001^NI^200M^USVHA^P",
+                string.Join(" ", found.FirstName, found.MiddleName, found.LastName, found.SSN, found.DOBString, found.ICN, found.PatientMviIdentifier));
             StringAssert.Contains(Search(host, "SearchByIdentifier", "vetnumber=555019999").Single(r => r.ExceptionMessage != null).ExceptionMessage, "did not find any records");
             StringAssert.Contains(Assert.ThrowsException<InvalidPluginExecutionException>(() => host.Run("MVISearchAction", "{}")).Message, "Query Not Specified in Request");
         }
@@ -148,6 +148,7 @@ namespace PartTests
 
             CollectionAssert.AreEqual(new[] { "1010000001V100001", "600100001", "300100001", "1100000001" }, rows.Select(r => r.PatientId).ToArray());
             Assert.IsTrue(rows.All(r => r.SSN == "555010001" && r.LastName == "Rivers" && r.PatientMviIdentifier == "1010000001V100001^NI^200M^USVHA^P"));
+            Assert.AreEqual(4, rows.Select(r => r.Id).Where(id => id != Guid.Empty).Distinct().Count());
             var filed = rows.Single(r => r.FileNumber != "");
             Assert.AreEqual("200CORP 600100001", filed.SiteId + " " + filed.FileNumber);
         }
@@ -168,11 +169,20 @@ namespace PartTests
             CollectionAssert.AreEqual(new[] { "XXXXXXXXX XX/XX/XXXX", "555010004 07/25/1990" }, rows.Select(r => r.SSN + " " + r.DOBString).ToArray());
             var selected = Search(sensitive, "SelectedPersonSearch", "vetnumber=555010004", "icn=1010000004V100004", "patientmviidentifier=1010000004V100004^NI^200M^USVHA^P");
             CollectionAssert.AreEqual(new[] { "200M false:false", "200BRLS false:false" }, selected.Select(r => r.SiteId + " " + r.VeteranSensitivityLevel).ToArray());
+            // Without the ICN the sensitivity lookup fails, and the search says so.
+            Assert.ThrowsException<InvalidPluginExecutionException>(() => Search(sensitive, "SelectedPersonSearch", "vetnumber=555010004", "patientmviidentifier=1010000004V100004^NI^200M^USVHA^P"));
 
             var vre = Seeded(("patsr_retrievesenitivitylevel", true), ("patsr_veisorganizationname", "VRE"));
             rows = Search(vre, "SearchByIdentifier", "gender=M").Where(r => !string.IsNullOrEmpty(r.ICN));
-            CollectionAssert.AreEqual(new[] { "Rivers" }, rows.Select(r => r.LastName).ToArray());
+            // Ellis, after Quinn, has no VBA id: his level is the lowest, not Quinn's.
+            CollectionAssert.AreEqual(new[] { "Rivers", "Ellis" }, rows.Select(r => r.LastName).ToArray());
             Assert.IsTrue(Audit(vre).Any(e => e.Contains("\"Veteran\":\"Casey Quinn\"") && e.Contains("\"Accessed\":false")));
+
+            // A user without a level sees level 0 only.
+            vre.Context.UserId = vre.Service.Create(new Entity("systemuser") { ["firstname"] = RunUser, ["patsr_css_text"] = "POPERATOR",
+                ["patsr_stationid"] = new EntityReference("patsr_station", Guid.NewGuid()) { Name = "Springfield Regional Office (317)" } });
+            rows = Search(vre, "SearchByIdentifier", "gender=F").Where(r => !string.IsNullOrEmpty(r.ICN));
+            CollectionAssert.AreEqual(new[] { "Hart" }, rows.Select(r => r.LastName).ToArray());
         }
 
         [TestMethod]
