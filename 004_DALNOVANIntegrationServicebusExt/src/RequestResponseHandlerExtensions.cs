@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using DALNOVAN.Integration.Servicebus.Core;
 using DALNOVAN.Integration.Servicebus.Extensions.Configuration;
 
@@ -94,9 +95,10 @@ namespace DALNOVAN.Integration.Servicebus.Extensions
                 Logger.Instance.Debug(string.Format("Unexpected Exception occurred inside Servicebus Extensions RequestResponseHandler: {0}", e.Message));
             }
 
-            // If LoggedRequestResponse throws, ret stays a bare object. The final cast then throws
-            // InvalidCastException to the caller after the logging step has run.
+            // If LoggedRequestResponse throws, its exception is kept, logged as a failure of this
+            // attempt, and thrown again to the caller after the logging step has run.
             object ret = new object();
+            Exception handlerError = null;
             try
             {
                 //will call LoggedRequestResponse, a function inheriting from this class
@@ -105,12 +107,13 @@ namespace DALNOVAN.Integration.Servicebus.Extensions
             catch (Exception e)
             {
                 Logger.Instance.Error(e.Message);
+                handlerError = e;
             }
             //calculate error and logging state and update logging accordingly
             try
             {
-                // The post step runs even when the handler threw. ret then has no FailureDetails,
-                // so the attempt is recorded as Success.
+                // The post step runs even when the handler threw. Its exception then becomes the
+                // attempt's one FailureDetail.
                 if (message?.GetType().GetProperty("MessageLogging")?.GetValue(message) != null)
                 {
                     MessageLogging mLogging = (MessageLogging)message.GetType().GetProperty("MessageLogging").GetValue(message);
@@ -120,6 +123,8 @@ namespace DALNOVAN.Integration.Servicebus.Extensions
                     //This will get the FailureDetails in the return message
                     if (ret?.GetType().GetProperty("FailureDetails")?.GetValue(ret) != null)
                         faildetails = (List<FailureDetail>)ret.GetType().GetProperty("FailureDetails").GetValue(ret);
+                    if (handlerError != null)
+                        faildetails.Add(new FailureDetail { Reason = FailureReason.UnexpectedException, Details = handlerError.Message });
                     //Update Logging State
                     
                     if (null != faildetails && faildetails.Count > 0)
@@ -174,6 +179,8 @@ namespace DALNOVAN.Integration.Servicebus.Extensions
             {
                 Logger.Instance.Debug(string.Format("Unexpected Exception occurred inside Servicebus Extensions RequestResponseHandler: {0}", e.Message));
             }
+            if (handlerError != null)
+                ExceptionDispatchInfo.Capture(handlerError).Throw();
             //will be same return from LoggedRequestResponse
             return (IMessageBase)ret;
         }

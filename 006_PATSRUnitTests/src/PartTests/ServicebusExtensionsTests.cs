@@ -42,6 +42,11 @@ namespace PartTests
             }
         }
 
+        private class ThrowingHandler : RequestResponseHandlerExtensions
+        {
+            public override IMessageBase LoggedRequestResponse(object message) => throw new TimeoutException("the line did not answer");
+        }
+
         private static CreateInteractionRequest Request(int maxRetry, string retryMessageId = null, bool ignoreState = false)
         {
             return new CreateInteractionRequest
@@ -112,6 +117,19 @@ namespace PartTests
 
             Assert.AreEqual(2, State(first)["RetryCount"]);
             Assert.AreEqual("Aborted", State(first)["State"]);
+        }
+
+        [TestMethod]
+        public void HandlerErrorIsStoredAsFailureAndThrownAgain()
+        {
+            CreateInteractionRequest request = Request(-1);
+
+            Assert.AreEqual("the line did not answer", Assert.ThrowsException<TimeoutException>(() => new ThrowingHandler().HandleRequestResponse(request)).Message);
+
+            var transaction = Rows("dbo.[Transaction]", "MessageId", request.MessageId).Single();
+            Assert.AreEqual("Failure", transaction["Result"]);
+            Assert.AreEqual("UnexpectedException", Rows("Failure", "TransactionId", (string)transaction["TransactionId"]).Single()["Reason"]);
+            Assert.AreEqual(1, State(request)["RetryCount"]);
         }
 
         [TestMethod]
