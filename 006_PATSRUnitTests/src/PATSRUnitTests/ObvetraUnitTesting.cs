@@ -92,6 +92,7 @@ namespace PATSRUnitTests
                 }
                 Obvetra.TALVATIX.Messages.CreateInteractionResponse response = DALNOVANRest.WebApi.WebApiUtility.SendReceive<Obvetra.TALVATIX.Messages.CreateInteractionResponse>(_onPremDACUri, "CreateInteractionRequest", sendRequest, null, _OnPremDACwsd);
                 string MessageID = response.ExceptionMessage;
+                Assert.IsTrue(string.IsNullOrEmpty(MessageID), MessageID);
             }
             catch (Exception ex)
             {

@@ -90,9 +90,9 @@ namespace PATSRUnitTests
                 // The second argument names the message for the gateway and must match the request
                 // type being sent.
                 WHHCreateInteractionResponse _response = WebApiUtility.SendReceive<WHHCreateInteractionResponse>(_onPremDACUri, "WHHCreateInteractionRequest", request, null, _OnPremDACwsd);
-                // The response's ExceptionMessage is read but never asserted, so a response
-                // carrying an error still passes.
+                // A response carrying an error fails the test as well.
                 string _error = _response.ExceptionMessage;
+                Assert.IsTrue(string.IsNullOrEmpty(_error), _error);
             }
             catch (Exception ex)
             {
@@ -100,8 +100,8 @@ namespace PATSRUnitTests
                 // failure detail.
                 Console.WriteLine(ex.Message);
                 Console.WriteLine(ex.StackTrace);
-                // Assert.Fail ends the test as failed only when SendReceive throws; an error
-                // returned inside the response does not fail the test.
+                // Assert.Fail ends the test as failed when SendReceive throws or the response
+                // carries an error.
                 Assert.Fail(ex.Message);
             }
 
@@ -145,7 +145,8 @@ namespace PATSRUnitTests
 
 
                 WHHUpdateStatusResponse _response = WebApiUtility.SendReceive<WHHUpdateStatusResponse>(_onPremDACUri, "WHHUpdateStatusRequest", request, null, _OnPremDACwsd);
-                string _error = "test";
+                string _error = _response.ExceptionMessage;
+                Assert.IsTrue(string.IsNullOrEmpty(_error), _error);
             }
             catch (Exception ex)
             {
