@@ -483,37 +483,6 @@ namespace MVI_Search.Plugins
 
             List<MVI_Search.Plugins.Models.Person> persons = new List<MVI_Search.Plugins.Models.Person>();
 
-            MVI_Search.Plugins.Models.Person testPerson = new MVI_Search.Plugins.Models.Person();
-            testPerson.FullName = "Alex Sample";
-            testPerson.DOBString = "6/13/1979";
-            testPerson.FirstName = "Alex";
-            testPerson.LastName = "Sample";
-            testPerson.SSN = "123121234";
-
-            testPerson = new MVI_Search.Plugins.Models.Person();
-            testPerson.FullName = "Jamie Sample";
-            testPerson.DOBString = "06/27/2010";
-            testPerson.FirstName = "Jamie";
-            testPerson.LastName = "Sample";
-            testPerson.SSN = "123121235";
-
-
-            testPerson = new MVI_Search.Plugins.Models.Person();
-            testPerson.FullName = "Casey Sample";
-            testPerson.DOBString = "08/31/1981";
-            testPerson.FirstName = "Casey";
-            testPerson.LastName = "Sample";
-            testPerson.SSN = "123121236";
-
-            testPerson = new MVI_Search.Plugins.Models.Person();
-            testPerson.FullName = "Robin Sample";
-            testPerson.DOBString = "08/25/2012";
-            testPerson.FirstName = "Robin";
-            testPerson.LastName = "Sample";
-            testPerson.SSN = "123121237";
-
-
-
             MVI_Search.Plugins.Models.Person newPerson = new MVI_Search.Plugins.Models.Person();
 
             newPerson.Id = System.Guid.NewGuid();
