@@ -16,4 +16,4 @@ for service in SqlServer Gateway Veis; do
   for i in $(seq 100); do grep -q listening "$out" && break; sleep 0.3; done
   grep -q listening "$out" || { cat "$out"; exit 1; }
 done
-dotnet test 006_PATSRUnitTests/PATSRUnitTests.csproj --no-build
+dotnet test PATSRUnitTests/PATSRUnitTests.csproj --no-build

@@ -1,4 +1,4 @@
-// Stand-in for the CRM server that hosts 003: runs its workflow activities with an in-memory
+// Stand-in for the CRM server that hosts MVI_Search.Plugins: runs its workflow activities with an in-memory
 // organization service and a workflow context, as the server's workflow runtime would.
 using System;
 using System.Activities;
@@ -42,7 +42,7 @@ namespace Crm
         }
 
         /// <summary>
-        /// Runs the named activity of 003 on the request JSON and returns its Response; a failing
+        /// Runs the named activity of MVI_Search.Plugins on the request JSON and returns its Response; a failing
         /// activity throws its InvalidPluginExecutionException.
         /// </summary>
         public string Run(string activityName, string request)

@@ -1,4 +1,4 @@
-// Stand-in for the CRM server that hosts 003: a command line runner of its workflow activities.
+// Stand-in for the CRM server that hosts MVI_Search.Plugins: a command line runner of its workflow activities.
 using System;
 using System.IO;
 using System.Linq;

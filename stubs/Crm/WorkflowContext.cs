@@ -6,7 +6,7 @@ using Microsoft.Xrm.Sdk.Workflow;
 namespace Crm
 {
     /// <summary>
-    /// The workflow context the host gives to 003: users and organization name; every other member
+    /// The workflow context the host gives to MVI_Search.Plugins: users and organization name; every other member
     /// throws NotSupportedException.
     /// </summary>
     public class WorkflowContext : IWorkflowContext

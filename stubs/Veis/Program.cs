@@ -1,4 +1,4 @@
-// Stand-in for the services the MVI plug-in (003, MVISearchAction) calls over HTTP, none of which can be had here:
+// Stand-in for the services the MVI plug-in (MVI_Search.Plugins, MVISearchAction) calls over HTTP, none of which can be had here:
 // the person index behind the VEIS gateway, the VHA (ESR) and VBA sensitivity services and the audit log service.
 // It answers from the people in people.json:
 //   POST /veis/mvi/SearchPerson | DeterministicSearch   the people every criterion of the request agrees with
