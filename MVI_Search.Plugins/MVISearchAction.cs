@@ -456,15 +456,15 @@ namespace MVI_Search.Plugins
                 // relies on Retrieve having returned a record.
                 if (user.Attributes.Contains("patsr_stationid"))
                 {
-                    var etr = (EntityReference)user.Attributes["patsr_stationid"];
-                    if (etr != null)
+                    var stationReference = (EntityReference)user.Attributes["patsr_stationid"];
+                    if (stationReference != null)
                     {
                         // The station number is taken from between the parentheses of the lookup's
                         // display name. For example, "Regional Office (317)" gives "317". The name
                         // must contain both "(" and ")" in that order, or Substring throws.
-                        int start = etr.Name.IndexOf("(") + 1;
-                        int lenth = etr.Name.IndexOf(")") - start;
-                        config.StationNumber = etr.Name.Substring(start, lenth);
+                        int start = stationReference.Name.IndexOf("(") + 1;
+                        int length = stationReference.Name.IndexOf(")") - start;
+                        config.StationNumber = stationReference.Name.Substring(start, length);
                     }
                 }
                 config.CssName = user.Attributes.Contains("patsr_css_text") && user.Attributes["patsr_css_text"] != null ? user.Attributes["patsr_css_text"].ToString(): string.Empty;
@@ -522,13 +522,13 @@ namespace MVI_Search.Plugins
                 Response.Set(localContext.ActivityContext, JsonHelper.Serialize(persons));
                 return;
             }
-            string emptyResultsFlag = "";
-            string keySetting = "";
+            string sensitivityLevel = "";
+            string sensitiveEndpoint = "";
             // The endpoint setting is read once and shared by every person in the loop. An empty
             // value turns off the VHA lookup in HandleSensitivityMasking.
             if (config.GetSensitiveInfo)
             {
-                keySetting = getKVPSetting(localContext, "sensitive_endpoint");
+                sensitiveEndpoint = getKVPSetting(localContext, "sensitive_endpoint");
             }
 
             // Each returned person gets a fresh Id, and personId is the same value.
@@ -548,40 +548,40 @@ namespace MVI_Search.Plugins
                     // BIRLS file number and EDIPI. All three stay unset when the call returns no
                     // IDs.
                     getMVICorpPidBIRLSFN(config, localContext, newPerson);
-                    bool partId = true;
-                    emptyResultsFlag = "";
+                    bool byPid = true;
+                    sensitivityLevel = "";
                     // The participant ID is tried first, and the file number is used only when
-                    // there is no participant ID. partId records which one was used, so the
+                    // there is no participant ID. byPid records which one was used, so the
                     // fallback below tries the other.
                     if (newPerson.ParticipantID == "" && newPerson.FileNumber != "")
                     {
-                        emptyResultsFlag = getSensitivityLevelVBA(config, keySetting, newPerson.FileNumber, false);
-                        partId = false;
+                        sensitivityLevel = getSensitivityLevelVBA(config, sensitiveEndpoint, newPerson.FileNumber, false);
+                        byPid = false;
                     }
                     else if(newPerson.ParticipantID != "")
-                        emptyResultsFlag = getSensitivityLevelVBA(config, keySetting, newPerson.ParticipantID, true);
+                        sensitivityLevel = getSensitivityLevelVBA(config, sensitiveEndpoint, newPerson.ParticipantID, true);
 
                     // An empty answer from the first identifier is retried with the other
                     // identifier before the level is given up.
-                    if (emptyResultsFlag == "")
+                    if (sensitivityLevel == "")
                     {
-                        if (partId)
+                        if (byPid)
                         {
-                            emptyResultsFlag = getSensitivityLevelVBA(config, keySetting, newPerson.FileNumber, false);
+                            sensitivityLevel = getSensitivityLevelVBA(config, sensitiveEndpoint, newPerson.FileNumber, false);
                         }
                         else
-                            emptyResultsFlag = getSensitivityLevelVBA(config, keySetting, newPerson.ParticipantID, true);
+                            sensitivityLevel = getSensitivityLevelVBA(config, sensitiveEndpoint, newPerson.ParticipantID, true);
                     }
                     // A level that is still empty is treated as "0", the lowest. This keeps
                     // Convert.ToInt32 from failing on empty text.
-                    if (emptyResultsFlag == "")
-                        emptyResultsFlag = "0";
+                    if (sensitivityLevel == "")
+                        sensitivityLevel = "0";
 
-                    newPerson.VeteranSensitivityLevel = emptyResultsFlag;
+                    newPerson.VeteranSensitivityLevel = sensitivityLevel;
                     // A user without a level (config.UserSensLevel is then the empty string) counts as
                     // level 0, the lowest.
                     int.TryParse(config.UserSensLevel, out int userSensLevel);
-                    int veteranLevel = Convert.ToInt32(emptyResultsFlag);
+                    int veteranLevel = Convert.ToInt32(sensitivityLevel);
 
                     // A veteran whose level is above the user's is logged as a blocked access and
                     // left out of the result list entirely, because continue skips persons.Add.
@@ -635,7 +635,6 @@ namespace MVI_Search.Plugins
                         newPerson.Alias = TryGetAlias(aliasName);
                     }
 
-                    newPerson.FullName = "";
                     // The name is always three parts joined by spaces, so a missing middle name
                     // leaves two spaces. For example, "Alex", null, "Sample" gives "Alex  Sample".
                     newPerson.FullName = FullNameBuilder(newPerson.FirstName, newPerson.MiddleName, newPerson.LastName);
@@ -660,7 +659,7 @@ namespace MVI_Search.Plugins
 
                     // Masking runs after all fields are copied, because it sets DOBString and SSN
                     // itself.
-                    HandleSensitivityMasking(config, person, newPerson, keySetting);
+                    HandleSensitivityMasking(config, person, newPerson, sensitiveEndpoint);
 
                     // The audit runs after masking, so a masked person is logged with placeholder
                     // values.
@@ -855,17 +854,17 @@ namespace MVI_Search.Plugins
         {
             if (config.GetSensitiveInfo && newPerson.ICN != "" && url != "" && !config.OrgName.ToUpper().Contains("VRE"))
             {
-                string deertResp = getSensitivityLevelVHA(url, newPerson.ICN);
-                newPerson.VeteranSensitivityLevel = deertResp;
+                string sensitivityResult = getSensitivityLevelVHA(url, newPerson.ICN);
+                newPerson.VeteranSensitivityLevel = sensitivityResult;
                 // The result has the form "flag:employee". VCL organizations mask whenever either
                 // half is true. Everyone else masks only when the employee half is true, so
                 // "true:false" is shown unmasked outside VCL.
-                if (config.OrgName.ToUpper().Contains("VCL") && (deertResp == "true:false" || deertResp == "true:true"))
+                if (config.OrgName.ToUpper().Contains("VCL") && (sensitivityResult == "true:false" || sensitivityResult == "true:true"))
                 {
                     newPerson.DOBString = "XX/XX/XXXX";
                     newPerson.SSN = "XXXXXXXXX";
                 }
-                else if (deertResp == "true:true" || deertResp == "false:true")
+                else if (sensitivityResult == "true:true" || sensitivityResult == "false:true")
                 {
                     newPerson.DOBString = "XX/XX/XXXX";
                     newPerson.SSN = "XXXXXXXXX";
@@ -1190,7 +1189,7 @@ namespace MVI_Search.Plugins
                 Accessed = accessed,
                 SessionId = new Guid().ToString()
 
-            }); ;
+            });
             handleRequest(url, json, "Sensitivity_Log");
         }
 
@@ -1201,12 +1200,10 @@ namespace MVI_Search.Plugins
                 config.AuditUrl = getKVPSetting(localContext, "MVI_Log");
             }
 
-            bool attended = request.IsAttended;
-
             var json = new JavaScriptSerializer().Serialize(new MVILog
             {
                 Address = request.Address,
-                Attended = attended,
+                Attended = request.IsAttended,
                 ClassCode = request.IdentifierClassCode,
                 CreatedOn = DateTime.UtcNow,
                 DOB = request.BirthDate,
@@ -1246,12 +1243,10 @@ namespace MVI_Search.Plugins
         /// </summary>
         private string FullNameBuilder(string first, string middle, string last)
         {
-            string full = "n/a";
-            string frst = string.IsNullOrEmpty(first) ? "" : first;
-            string mddl = string.IsNullOrEmpty(middle) ? "" : middle;
-            string lst = string.IsNullOrEmpty(last) ? "" : last;
-            full = string.Format("{0} {1} {2}", frst, mddl, lst);
-            return full;
+            string firstName = string.IsNullOrEmpty(first) ? "" : first;
+            string middleName = string.IsNullOrEmpty(middle) ? "" : middle;
+            string lastName = string.IsNullOrEmpty(last) ? "" : last;
+            return string.Format("{0} {1} {2}", firstName, middleName, lastName);
         }
     }
 }
