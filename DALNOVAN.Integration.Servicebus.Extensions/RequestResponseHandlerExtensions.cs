@@ -42,8 +42,7 @@ namespace DALNOVAN.Integration.Servicebus.Extensions
                 // gets logged, not only MessageBaseExtensions.
                 if (message?.GetType().GetProperty("MessageLogging")?.GetValue(message) != null)
                 {
-                    MessageLogging mLogging = new MessageLogging();
-                    mLogging = (MessageLogging)message.GetType().GetProperty("MessageLogging").GetValue(message);
+                    MessageLogging mLogging = (MessageLogging)message.GetType().GetProperty("MessageLogging").GetValue(message);
                     string messageId = (string)message.GetType().GetProperty("MessageId").GetValue(message);
                     // A null RetryMessageId means first delivery: the message and an Active state
                     // with zero retries are stored. Otherwise the existing state is loaded so its
