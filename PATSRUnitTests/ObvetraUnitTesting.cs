@@ -16,8 +16,7 @@ namespace PATSRUnitTests
         private static Uri _onPremDACUri = null;
 
         /// <summary>
-        /// Runs before each test method. It rebuilds the shared static URI and credentials, and
-        /// this class points at a different host than the other test classes.
+        /// Runs before each test method. It rebuilds the shared static URI and credentials.
         /// </summary>
         [TestInitialize()]
         public void testInit()
@@ -71,8 +70,6 @@ namespace PATSRUnitTests
             request.MessageLogging = Log;
 
             // This code is to see what the XML document would look like to set up a direct POST call
-            
-            Obvetra.TALVATIX.Messages.CreateInteractionRequest sendRequest = request;
 
             try
             {
@@ -86,13 +83,13 @@ namespace PATSRUnitTests
                 {
                     using (XmlWriter writer = XmlWriter.Create(sw))
                     {
-                        xSer.Serialize(writer, sendRequest);
+                        xSer.Serialize(writer, request);
                         xml = sw.ToString(); // Voila, your xml is ready for use in an HTTP POST.
                     }
                 }
-                Obvetra.TALVATIX.Messages.CreateInteractionResponse response = DALNOVANRest.WebApi.WebApiUtility.SendReceive<Obvetra.TALVATIX.Messages.CreateInteractionResponse>(_onPremDACUri, "CreateInteractionRequest", sendRequest, null, _OnPremDACwsd);
-                string MessageID = response.ExceptionMessage;
-                Assert.IsTrue(string.IsNullOrEmpty(MessageID), MessageID);
+                Obvetra.TALVATIX.Messages.CreateInteractionResponse response = DALNOVANRest.WebApi.WebApiUtility.SendReceive<Obvetra.TALVATIX.Messages.CreateInteractionResponse>(_onPremDACUri, "CreateInteractionRequest", request, null, _OnPremDACwsd);
+                string exceptionMessage = response.ExceptionMessage;
+                Assert.IsTrue(string.IsNullOrEmpty(exceptionMessage), exceptionMessage);
             }
             catch (Exception ex)
             {
@@ -141,12 +138,10 @@ namespace PATSRUnitTests
                 MessageLogging = Log
             };
 
-            Obvetra.TALVATIX.Messages.CreateInteractionRequest sendRequest = request;
-
             try
             {
-                Obvetra.TALVATIX.Messages.CreateInteractionResponse response = DALNOVANRest.WebApi.WebApiUtility.SendReceive<Obvetra.TALVATIX.Messages.CreateInteractionResponse>(_onPremDACUri, "CreateInteractionRequest", sendRequest, null, _OnPremDACwsd);
-                string MessageID = response.ExceptionMessage;
+                Obvetra.TALVATIX.Messages.CreateInteractionResponse response = DALNOVANRest.WebApi.WebApiUtility.SendReceive<Obvetra.TALVATIX.Messages.CreateInteractionResponse>(_onPremDACUri, "CreateInteractionRequest", request, null, _OnPremDACwsd);
+                string exceptionMessage = response.ExceptionMessage;
             }
             catch (Exception ex)
             {
@@ -163,7 +158,7 @@ namespace PATSRUnitTests
             {
                 // Carries only an id, the organization and logging settings. The test passes when
                 // any non-null reply comes back.
-                Obvetra.TALVATIX.Messages.RetrieveFromS3Request Create = new Obvetra.TALVATIX.Messages.RetrieveFromS3Request
+                Obvetra.TALVATIX.Messages.RetrieveFromS3Request request = new Obvetra.TALVATIX.Messages.RetrieveFromS3Request
                 {
                     MessageId = Guid.NewGuid().ToString(),
                     OrganizationName = "ftp",
@@ -178,8 +173,7 @@ namespace PATSRUnitTests
                     }
                 };
 
-                Obvetra.TALVATIX.Messages.RetrieveFromS3Request sendRequest = Create;
-                Obvetra.TALVATIX.Messages.RetrieveFromS3Response response = DALNOVANRest.WebApi.WebApiUtility.SendReceive<Obvetra.TALVATIX.Messages.RetrieveFromS3Response>(_onPremDACUri, "RetrieveFromS3Request", sendRequest, null, _OnPremDACwsd);
+                Obvetra.TALVATIX.Messages.RetrieveFromS3Response response = DALNOVANRest.WebApi.WebApiUtility.SendReceive<Obvetra.TALVATIX.Messages.RetrieveFromS3Response>(_onPremDACUri, "RetrieveFromS3Request", request, null, _OnPremDACwsd);
                 Assert.AreNotEqual(null, response);
             } catch (Exception ex)
             {

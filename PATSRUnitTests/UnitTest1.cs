@@ -40,7 +40,7 @@ namespace PATSRUnitTests
         {
             // Person lookup by SSN. Header info comes from _headerInfo, which builds a new object
             // on every read.
-            WHHBGSGateway.Messages.WHH_SLGatewayRequest FPBS =
+            WHHBGSGateway.Messages.WHH_SLGatewayRequest request =
                 new WHHBGSGateway.Messages.WHH_SLGatewayRequest
                 {
                     OrganizationName = "UDODEV"
@@ -50,10 +50,10 @@ namespace PATSRUnitTests
                     SSN = "666551414"
                 };
 
-                var findPersBySSN = DALNOVANRest.WebApi.WebApiUtility.SendReceive<WHHBGSGateway.Messages.WHH_SLGatewayRespone>
-                    (_onPremDACUri, "WHH_SLGatewayRequest", FPBS, null, _OnPremDACwsd);
+                var response = DALNOVANRest.WebApi.WebApiUtility.SendReceive<WHHBGSGateway.Messages.WHH_SLGatewayRespone>
+                    (_onPremDACUri, "WHH_SLGatewayRequest", request, null, _OnPremDACwsd);
 
-                string messageId = findPersBySSN.MessageId;
+                string messageId = response.MessageId;
         }
 
         /// <summary>

@@ -22,8 +22,7 @@ namespace PATSRUnitTests
             // Runs before every test method, so the static URI and credentials are rebuilt each
             // time rather than shared from a class-level setup.
             _onPremDACUri = new Uri(onPremiseVIMTDACString);
-            string vPass = "<PASSWORD>";
-            _OnPremDACwsd = new WebServiceDetails { TargetURL = onPremiseVIMTDACString, WSUserName = "TALVATIXTestUser", Password = vPass };
+            _OnPremDACwsd = new WebServiceDetails { TargetURL = onPremiseVIMTDACString, WSUserName = "TALVATIXTestUser", Password = "<PASSWORD>" };
            
             
         }
